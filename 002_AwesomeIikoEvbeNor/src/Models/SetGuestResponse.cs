@@ -1,0 +1,7 @@
+namespace Awesome.Iiko.EvbeNor.Models
+{
+    /// <summary>
+    /// Response with no fields beyond success and errors.
+    /// </summary>
+    public class SetGuestResponse : ResponseBase { }
+}

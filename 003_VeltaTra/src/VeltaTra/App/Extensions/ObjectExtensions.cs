@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+
+namespace VeltaTra.App.Extensions
+{
+    public static class ObjectExtensions
+    {
+        /// <summary>
+        /// Serializes with nulls kept and reference loops skipped, so cyclic object graphs do not
+        /// throw.
+        /// </summary>
+        public static string ToJson(this object source, Formatting formatting = Formatting.Indented)
+        {
+            var jsonSerializerSettings = new JsonSerializerSettings
+            {
+                Formatting = formatting,
+                NullValueHandling = NullValueHandling.Include,
+                ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
+                PreserveReferencesHandling = PreserveReferencesHandling.None,
+                ObjectCreationHandling = ObjectCreationHandling.Replace
+            };
+            // A null source gives an empty string rather than the text "null".
+            if(source != null)
+            {
+                return JsonConvert.SerializeObject(source, jsonSerializerSettings);
+            }
+            return string.Empty;
+        } 
+    }
+}

@@ -1,0 +1,36 @@
+using Serilog.Core;
+using Serilog.Events;
+using System;
+
+namespace VeltaTra.App.LogEventSinks
+{
+    public class IikoSink : ILogEventSink
+    {
+        readonly IFormatProvider _formatProvider;
+
+        public IikoSink(IFormatProvider formatProvider)
+        {
+            _formatProvider = formatProvider;
+        }
+
+        public void Emit(LogEvent logEvent)
+        {
+            var message = logEvent.RenderMessage(_formatProvider);
+#if DEBUG
+            System.Diagnostics.Debug.WriteLine(message);
+#endif
+
+            if (logEvent.Level == LogEventLevel.Error)
+            {
+                if (logEvent.Exception != null)
+                    PluginContext.IikoLogger.Error(message, logEvent.Exception);
+                else
+                    PluginContext.IikoLogger.Error(message);
+            }
+            else if (logEvent.Level == LogEventLevel.Information)
+                PluginContext.IikoLogger.Info(message);
+            else
+                PluginContext.IikoLogger.Warn(message);
+        }
+    }
+}

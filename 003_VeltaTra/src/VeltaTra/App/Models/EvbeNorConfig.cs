@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+
+namespace VeltaTra.App.Models
+{
+    /// <summary>
+    /// Maps the loyalty service token and base server address to and from JSON.
+    /// </summary>
+    public class EvbeNorConfig : IEvbeNorConfig
+    {
+        [JsonProperty("plugin_auth_token")]
+        public string Token { get; set; }
+        [JsonProperty("server")]
+        public string Server { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace WebSocketSharp.Net
+{
+  /// <summary>
+  /// HTTP request parse stage: request line, then headers.
+  /// </summary>
+  internal enum InputState
+  {
+    RequestLine,
+    Headers
+  }
+}

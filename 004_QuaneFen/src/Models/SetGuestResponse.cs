@@ -1,0 +1,8 @@
+using Newtonsoft.Json;
+
+namespace QuaneFen.Models
+{
+    public class SetGuestResponse: ResponseBase
+    {
+    }
+}
