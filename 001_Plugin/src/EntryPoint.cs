@@ -9,6 +9,7 @@ using Plugin.Extensions;
 using VeltaTra;
 using VeltaTra.App.Helpers.Config;
 using Sentry.Serilog;
+using PluginContext = Resto.Front.Api.PluginContext;
 
 namespace Plugin
 {
@@ -63,7 +64,7 @@ namespace Plugin
                 .Enrich.WithProperty("SourceName", Consts.SourceName, false)
                 .Enrich.WithProperty("ReleaseVersion", Consts.ReleaseVersion, false)
                 .Enrich.WithProperty("ReleaseType", Consts.ReleaseType, false)
-                .WriteTo.Http(Consts.ElkUrl)
+                .WriteTo.Http(Consts.ElkUrl, queueLimitBytes: null)
                 .WriteTo.Sentry(item =>
                 {
                     item.Dsn = Consts.SentryDsn;

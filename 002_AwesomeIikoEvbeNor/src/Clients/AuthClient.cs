@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Awesome.Iiko.EvbeNor.Extensions;
 using Awesome.Iiko.EvbeNor.Models;
+using RestSharp;
 using RestSharp.Serializers.NewtonsoftJson;
 using Serilog;
 

@@ -272,7 +272,6 @@ namespace QuaneFen.Clients
                 {
                     ErrorException = e,
                     ErrorMessage = e.Message,
-                    IsSuccessful = false
                 };
             }
         }

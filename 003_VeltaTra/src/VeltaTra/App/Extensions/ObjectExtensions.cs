@@ -1,3 +1,5 @@
+using System.IO;
+using System.Xml.Serialization;
 using Newtonsoft.Json;
 
 namespace VeltaTra.App.Extensions
@@ -25,5 +27,17 @@ namespace VeltaTra.App.Extensions
             }
             return string.Empty;
         } 
+
+        /// <summary>
+        /// Serializes the object's public properties with XmlSerializer.
+        /// </summary>
+        public static string ToXml(this object source)
+        {
+            using (var writer = new StringWriter())
+            {
+                new XmlSerializer(source.GetType()).Serialize(writer, source);
+                return writer.ToString();
+            }
+        }
     }
 }

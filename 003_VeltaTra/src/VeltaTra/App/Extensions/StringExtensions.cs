@@ -1,3 +1,5 @@
+using System.IO;
+using System.Xml.Serialization;
 using Newtonsoft.Json;
 
 namespace VeltaTra.App.Extensions
@@ -12,5 +14,16 @@ namespace VeltaTra.App.Extensions
         {
             return JsonConvert.DeserializeObject<T>(source);
         } 
+
+        /// <summary>
+        /// Reads an object written by ToXml.
+        /// </summary>
+        public static T FromXml<T>(this string source)
+        {
+            using (var reader = new StringReader(source))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+        }
     }
 }

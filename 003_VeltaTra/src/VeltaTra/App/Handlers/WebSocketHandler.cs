@@ -306,7 +306,7 @@ namespace VeltaTra.App.Handlers
                     | SslProtocols.Tls12
                     | SslProtocols.Default;
 
-                _webSocket.Token = PluginContext.EvbeNorConfig.Token;
+                _webSocket.SetCookie(new WebSocketSharp.Net.Cookie("token", PluginContext.EvbeNorConfig.Token));
                 _webSocket.Origin = new UriBuilder(PluginContext.EvbeNorConfig.Server)
                 {
                     Path = ""
@@ -461,7 +461,7 @@ namespace VeltaTra.App.Handlers
         {
             if (disposing)
             {
-                _webSocket?.Dispose();
+                ((IDisposable)_webSocket)?.Dispose();
             }
         }
 

@@ -7,6 +7,8 @@ namespace VeltaTra.App.Models
     /// </summary>
     public class EvbeNorConfig : IEvbeNorConfig
     {
+        public static EvbeNorConfig Default => new EvbeNorConfig();
+
         [JsonProperty("plugin_auth_token")]
         public string Token { get; set; }
         [JsonProperty("server")]

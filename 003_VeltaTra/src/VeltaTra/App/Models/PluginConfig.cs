@@ -7,6 +7,8 @@ namespace VeltaTra.App.Models
     /// </summary>
     public class PluginConfig : IPluginConfig
     {
+        public static PluginConfig Default => new PluginConfig();
+
         [JsonProperty("success")]
         public bool IsSuccess { get; set; }
         [JsonProperty("key")]

@@ -13,6 +13,8 @@ namespace VeltaTra.App.Models
     {
         private Credentials _credentials;
 
+        public static PosConfig Default => new PosConfig();
+
         [JsonProperty("wallet_id")]
         public Guid WalletId { get; set; }
         [JsonProperty("deposit_wallet_id")]

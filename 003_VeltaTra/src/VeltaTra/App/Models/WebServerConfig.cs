@@ -7,6 +7,8 @@ namespace VeltaTra.App.Models
     /// </summary>
     public class WebServerConfig : IWebServerConfig
     {
+        public static WebServerConfig Default => new WebServerConfig { Port = 9002 };
+
         [JsonProperty("demo_ip")]
         public string DemoIp { get; set; }
         [JsonProperty("demo")]

@@ -29,7 +29,7 @@ namespace VeltaTra.App.Workers
 				.Where(item => item.Status == OrderStatus.Closed)
 				.Where(x => x.OpenTime >= startTime && x.OpenTime <= endTime);
 
-			PluginContext.OrdersClient.SetOrderGroups(orders, PluginContext.Operations, closed: false, deleted: false);
+			PluginContext.OrdersClient.SetOrderGroups(orders, PluginContext.Operations, quietSync: false, trackDiscrepancy: false);
 
 			// The query is lazy, so Count re-enumerates GetOrders and may differ from what was
 			// sent.

@@ -148,6 +148,12 @@ namespace VeltaTra.App.WebServer.OldEngine
 		}
 
 
+		/// <summary>
+		/// Hands the call on to the overload written for T.
+		/// </summary>
+		public T GetParam<T>(string key, T defaultValue) =>
+			(T)GetType().GetMethod(nameof(GetParam), new[] { typeof(string), typeof(T) }).Invoke(this, new object[] { key, defaultValue });
+
 		public static RequestParams Parse(string uri)
 		{
 			return new RequestParams(uri);

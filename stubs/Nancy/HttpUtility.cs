@@ -1,0 +1,9 @@
+// Stand-in for Nancy's Nancy.Helpers.HttpUtility (Nancy is not served here): only UrlDecode,
+// handing on to System.Net.WebUtility.
+namespace Nancy.Helpers
+{
+    public static class HttpUtility
+    {
+        public static string UrlDecode(string value) => System.Net.WebUtility.UrlDecode(value);
+    }
+}
