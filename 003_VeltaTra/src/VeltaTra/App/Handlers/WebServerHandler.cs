@@ -219,7 +219,7 @@ namespace VeltaTra.App.Handlers
             {
                 var orderId = args.requestParams.GetParam<Guid>("orderId", Guid.Empty);
                 var guestPhone = args.requestParams.GetParam<string>("guest", String.Empty);
-                var key = args.requestParams.GetParam<string>("guest", null) ?? PluginContext.PluginConfig.Key;
+                var key = args.requestParams.GetParam<string>("key", null) ?? PluginContext.PluginConfig.Key;
 
                 if (orderId == Guid.Empty)
                 {

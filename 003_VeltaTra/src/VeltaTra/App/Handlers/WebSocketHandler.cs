@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Security.Authentication;
 using System.Threading;
 using Awesome.Iiko.EvbeNor.Models;
 using VeltaTra.App.Extensions;
+using VeltaTra.App.Handlers.IikoNotifications;
 using Newtonsoft.Json;
 using Resto.Front.Api.Data.Common;
 using Serilog;
@@ -272,8 +274,10 @@ namespace VeltaTra.App.Handlers
         
         public WebSocketHandler Start()
         {
-            string url = new UriBuilder(PluginContext.EvbeNorConfig.Server)
+            var server = new Uri(PluginContext.EvbeNorConfig.Server);
+            string url = new UriBuilder(server)
             {
+                Scheme = server.Scheme == Uri.UriSchemeHttps ? "wss" : "ws",
                 Path = "cable"
             }.Uri.AbsoluteUri;
             
@@ -300,11 +304,14 @@ namespace VeltaTra.App.Handlers
         {
             try
             {
-                _webSocket.SslConfiguration.EnabledSslProtocols =
-                    SslProtocols.None
-                    | SslProtocols.Tls11
-                    | SslProtocols.Tls12
-                    | SslProtocols.Default;
+                if (_webSocket.IsSecure)
+                {
+                    _webSocket.SslConfiguration.EnabledSslProtocols =
+                        SslProtocols.None
+                        | SslProtocols.Tls11
+                        | SslProtocols.Tls12
+                        | SslProtocols.Default;
+                }
 
                 _webSocket.SetCookie(new WebSocketSharp.Net.Cookie("token", PluginContext.EvbeNorConfig.Token));
                 _webSocket.Origin = new UriBuilder(PluginContext.EvbeNorConfig.Server)
@@ -367,17 +374,17 @@ namespace VeltaTra.App.Handlers
 
         private void Command_RestartWebServer(object sender, WebSocketDataObject data)
         {
-            
+            PluginContext.WebServerHandler.Restart();
         }
 
         private void Command_StartWebServer(object sender, WebSocketDataObject data)
         {
-            
+            PluginContext.WebServerHandler.Start();
         }
 
         private void Command_StopWebServer(object sender, WebSocketDataObject data)
         {
-            
+            PluginContext.WebServerHandler.Stop();
         }
 
         #endregion
@@ -386,34 +393,65 @@ namespace VeltaTra.App.Handlers
 
         private void Command_RestartNotification(object sender, WebSocketDataObject data)
         {
-            
+            Command_StopNotification(sender, data);
+            Command_StartNotification(sender, data);
         }
 
         private void Command_StartNotification(object sender, WebSocketDataObject data)
         {
-            
+            Plugin.OrderChangedHandler ??= new OrderChangedHandler();
         }
 
         private void Command_StopNotification(object sender, WebSocketDataObject data)
         {
-            
+            Plugin.OrderChangedHandler?.Dispose();
+            Plugin.OrderChangedHandler = null;
         }
 
         #endregion
         
         private void Command_ChangeConfig(object sender, WebSocketDataObject data)
         {
-            
+            if (data.success != null)
+            {
+                PluginContext.PluginConfig.IsSuccess = data.success.Value;
+            }
+
+            if (data.port != null)
+            {
+                PluginContext.WebServerConfig.Port = data.port.Value;
+            }
+
+            if (data.demo != null)
+            {
+                PluginContext.WebServerConfig.IsDemo = data.demo.Value;
+            }
+
+            if (data.demo_ip != null)
+            {
+                PluginContext.WebServerConfig.DemoIp = data.demo_ip;
+            }
+
+            Log.Information("Изменение настроек: {@Data}", new { data.success, data.port, data.demo, data.demo_ip });
         }
         
         private void Command_SendInfo(object sender, WebSocketDataObject data)
         {
-            
+            PluginContext.Operations.AddNotificationMessage(data.info, "EvbeNor");
         }
         
         private void Command_GetOrders(object sender, WebSocketDataObject data)
         {
-            
+            var from = data.from ?? data.dateFrom ?? DateTimeOffset.MinValue;
+            var to = data.to ?? DateTimeOffset.Now;
+
+            var orders = PluginContext.Operations.GetOrders()
+                .Where(item => item.OpenTime >= from && item.OpenTime <= to)
+                .ToList();
+
+            PluginContext.OrdersClient.SetOrderGroups(orders, PluginContext.Operations, data.quiet_sync, data.track_discrepancy);
+
+            Log.Information("Send orders: [ {From}, {To} ]\n  Orders count: {OrdersCount}", from, to, orders.Count);
         }
         
         /// <summary>

@@ -12,7 +12,8 @@ namespace VeltaTra.App.Helpers
         private const string ReleaseType = "dev";
 
         /// <summary>
-        /// The server is the production host unless releaseType matches "dev", ignoring case.
+        /// The server is the production host unless releaseType matches "dev", ignoring case; the
+        /// registry value "server", when present, replaces it with its port kept.
         /// </summary>
         public static IEvbeNorConfig EvbeNorConfigLoad(string releaseType)
         {
@@ -23,8 +24,11 @@ namespace VeltaTra.App.Helpers
             {
                 server = DevServer;
             }
+            var configuredServer = PluginContext.Registry.ReadRegistryValue("server", string.Empty);
             var uri = new Uri(server);
-            server = new UriBuilder(uri.Scheme, uri.Host).Uri.AbsoluteUri;
+            server = string.IsNullOrWhiteSpace(configuredServer)
+                ? new UriBuilder(uri.Scheme, uri.Host).Uri.AbsoluteUri
+                : new Uri(configuredServer).AbsoluteUri;
             return new EvbeNorConfig
             {
                 Server = server,
