@@ -79,11 +79,11 @@ namespace Servers
                         Disconnects.Add(json);
                         return (200, true);
                     case "POST api/v1/plugins/orders":
-                        Orders[json["Id"].ToObject<Guid>()] = json;
+                        Orders[OrderId(json)] = json;
                         return (200, new { success = true });
                     case "POST api/v2/plugins/bulk_orders":
                         BulkOrders.Add(json);
-                        json["orders"].Children<JObject>().ToList().ForEach(order => Orders[order["Id"].ToObject<Guid>()] = order);
+                        json["orders"].Children<JObject>().ToList().ForEach(order => Orders[OrderId(order)] = order);
                         return (200, new { success = true, total_orders = json["orders"].Count() });
                     case "POST api/v1/plugins/orders/max_sum":
                         return SetForKnownOrder(json["orderId"].ToObject<Guid>(), id => BonusLimits[id] = json["maxSum"].ToObject<decimal>());
@@ -96,6 +96,11 @@ namespace Servers
             }
             return (404, new { success = false, errors = new[] { "No such route." } });
         }
+
+        /// <summary>
+        /// A single order comes as the plugin serialized it ("Id"), a bulk one camel-cased ("id").
+        /// </summary>
+        private static Guid OrderId(JObject order) => order.GetValue("Id", StringComparison.OrdinalIgnoreCase).ToObject<Guid>();
 
         private (int, object) SetForKnownOrder(Guid orderId, Action<Guid> set)
         {

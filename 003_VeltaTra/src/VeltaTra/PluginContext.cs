@@ -179,6 +179,7 @@ namespace VeltaTra
 			PosConfig.Credentials = authResult?.Credentials;
 			PosConfig.Port = authResult?.PosPort;
 			PosConfig.WalletId = authResult?.WalletId ?? Guid.Empty;
+			PosConfig.DepositWalletId = authResult?.DepositWalletId;
 		}
 	}
 }
