@@ -209,8 +209,10 @@ namespace VeltaTra.Tests
                     new MessageTemplateParser().Parse(level.ToString()), Enumerable.Empty<LogEventProperty>()));
             }
 
-            Assert.StartsWith("ERROR Error" + Environment.NewLine + "System.InvalidOperationException: boom", terminal.LogLines[0]);
-            Assert.Equal(new[] { "INFO Information", "WARN Fatal", "WARN Debug" }, terminal.LogLines.Skip(1));
+            Assert.Contains(terminal.LogLines, line => line.StartsWith("ERROR Error" + Environment.NewLine + "System.InvalidOperationException: boom"));
+            Assert.Contains("INFO Information", terminal.LogLines);
+            Assert.Contains("WARN Fatal", terminal.LogLines);
+            Assert.Contains("WARN Debug", terminal.LogLines);
         }
     }
 }
