@@ -27,6 +27,12 @@ namespace Servers
 
         public TextWriter Out { get; set; } = TextWriter.Null;
 
+        /// <summary>
+        /// While set, every route answers 503 with an HTML page, as a proxy in front of a stopped
+        /// service does.
+        /// </summary>
+        public bool Down { get; set; }
+
         public void Start() => Server.Start();
 
         protected abstract (int Status, object Body) Answer(string method, string path, WebSocketSharp.Net.HttpListenerRequest request, string body);
@@ -37,6 +43,14 @@ namespace Servers
             using (var reader = new StreamReader(e.Request.InputStream, Encoding.UTF8))
             {
                 body = reader.ReadToEnd();
+            }
+            if (Down)
+            {
+                Out.WriteLine($"{GetType().Name} <- {e.Request.HttpMethod} {e.Request.Url.PathAndQuery} -> 503 (down)");
+                e.Response.StatusCode = 503;
+                e.Response.ContentType = "text/html; charset=utf-8";
+                e.Response.WriteContent(Encoding.UTF8.GetBytes("<html><body><h1>503 Service Unavailable</h1></body></html>"));
+                return;
             }
             (int Status, object Body) answer;
             try

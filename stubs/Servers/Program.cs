@@ -1,5 +1,6 @@
 // Runs the stand-ins of the loyalty service and the POS integration API on loopback until the end
-// of standard input; each line typed is pushed to the connected plugin as a channel command.
+// of standard input; each line typed is pushed to the connected plugin as a channel command, but
+// "down" and "up", which make the loyalty service's REST routes answer 503 and then answer again.
 using System;
 
 namespace Servers
@@ -27,11 +28,15 @@ namespace Servers
                 pos.Wallets[loyalty.DepositWalletId] = 1000m;
                 Console.WriteLine($"Loyalty service on http://127.0.0.1:{loyaltyPort}/ (token '{token}'), POS API on http://127.0.0.1:{posPort}/");
                 Console.WriteLine("Type a channel command to push: restart_web, stop_web, start_web, restart_notification, stop_notification,");
-                Console.WriteLine("start_notification, update_pos_data {json}, change_config {json}, send_info {\"info\":\"..\"}, get_orders {json}.");
+                Console.WriteLine("start_notification, update_pos_data {json}, change_config {json}, send_info {\"info\":\"..\"}, get_orders {json}; down, up.");
                 string line;
                 while ((line = Console.ReadLine()) != null)
                 {
-                    if (line.Trim().Length > 0)
+                    if (line.Trim() == "down" || line.Trim() == "up")
+                    {
+                        loyalty.Down = line.Trim() == "down";
+                    }
+                    else if (line.Trim().Length > 0)
                     {
                         try
                         {

@@ -4,6 +4,7 @@ using System.Net;
 using Awesome.Iiko.EvbeNor.Helpers;
 using Newtonsoft.Json.Linq;
 using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.Data.Payments;
 using VeltaTra.App.Workers;
 using Xunit;
 
@@ -118,6 +119,29 @@ namespace VeltaTra.Tests
         }
 
         [Fact]
+        public void Orders_stay_cached_while_the_loyalty_service_is_down_and_the_unsent_batch_is_logged()
+        {
+            var closedOrderId = _host.Terminal.FindOrderByNumber(2).Id.ToString();
+            _host.Loyalty.Down = true;
+            try
+            {
+                _host.Terminal.ChangeOrder(2);
+                new SendOrdersToBitWorker(TimeSpan.FromSeconds(10), isRun: false).Elapsed();
+                new LoadClosedOrdersWorker(TimeSpan.FromHours(2), isRun: false).Elapsed();
+
+                Assert.NotNull(PluginContext.OrderForSendingCache.Get(closedOrderId));
+            }
+            finally
+            {
+                _host.Loyalty.Down = false;
+            }
+
+            Assert.True(_host.TerminalLogHas("503 Service Unavailable"));
+            Assert.True(_host.TerminalLogHas("заказов не был отправлен"));
+            PluginHost.WaitFor(() => PluginContext.OrderForSendingCache.Get(closedOrderId) == null);
+        }
+
+        [Fact]
         public void Closed_orders_of_the_last_day_go_in_bulk()
         {
             new LoadClosedOrdersWorker(TimeSpan.FromHours(2), isRun: false).Elapsed();
@@ -125,6 +149,11 @@ namespace VeltaTra.Tests
             var bulk = _host.Loyalty.BulkOrders.Last();
             Assert.Equal(new[] { 2 }, bulk["orders"].Select(order => (int)order["number"]));
             Assert.Equal("79004445566", (string)bulk["items"][0]["phone"]);
+
+            // A delivery order without a client takes the phone of its first customer.
+            var delivery = new DeliveryOrder { Id = Guid.NewGuid(), Number = 6, Status = OrderStatus.Closed, CustomerIds = new[] { Guid.Parse("0c3f0000-0000-4000-8000-000000000002") } };
+            PluginContext.OrdersClient.SetOrderGroups(new IOrder[] { delivery }, _host.Terminal);
+            Assert.Equal("79004445566", (string)_host.Loyalty.BulkOrders.Last()["items"][0]["phone"]);
         }
 
         [Fact]
@@ -139,13 +168,16 @@ namespace VeltaTra.Tests
         }
 
         [Fact]
-        public void Payment_screen_adds_the_bonus_payment_within_the_pos_limit()
+        public void Payment_screen_adds_the_bonus_payment_within_the_pos_limit_and_keeps_the_cashiers_payments()
         {
+            var order = _host.Terminal.FindOrderByNumber(4);
+            var cash = new PaymentItem { Id = Guid.NewGuid(), Sum = 100m, Type = _host.Data.PaymentTypes.Single(type => type.Name == "Наличные") };
+            order.Payments = new IPaymentItem[] { cash, new PaymentItem { Id = Guid.NewGuid(), Sum = 50m, Type = _host.Data.PaymentTypes.Single(type => type.Name == "Бонусы EvbeNor") } };
+
             _host.Terminal.NavigateToPaymentScreen(4);
 
-            var order = _host.Terminal.FindOrderByNumber(4);
-            var payment = Assert.Single(order.Payments);
-            Assert.Equal("Бонусы EvbeNor", payment.Type.Name);
+            Assert.Contains(cash, order.Payments);
+            var payment = Assert.Single(order.Payments, item => item.Type.Name == "Бонусы EvbeNor");
             Assert.Equal(420m, payment.Sum);
             Assert.Equal(420m, decimal.Parse(order.ExternalData["VeltaTra.PointsReserve"], System.Globalization.CultureInfo.InvariantCulture));
         }

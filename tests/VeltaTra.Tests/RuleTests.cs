@@ -123,6 +123,30 @@ namespace VeltaTra.Tests
         }
 
         [Fact]
+        public void SetOrder_keeps_a_success_whose_answer_repeats_a_header()
+        {
+            var server = new HttpServer(IPAddress.Loopback, PluginHost.FreePort());
+            server.OnPost += (sender, e) =>
+            {
+                e.Response.AppendCookie(new WebSocketSharp.Net.Cookie("a", "1"));
+                e.Response.AppendCookie(new WebSocketSharp.Net.Cookie("b", "2"));
+                e.Response.ContentType = "application/json";
+                WebSocketSharp.Ext.WriteContent(e.Response, System.Text.Encoding.UTF8.GetBytes("{\"success\":true}"));
+            };
+            server.Start();
+            try
+            {
+                var client = new OrdersClient(null, new EvbeNorSettings { BaseUri = new Uri($"http://127.0.0.1:{server.Port}/"), AuthToken = "t" });
+
+                Assert.True(client.SetOrder("{}").IsSuccess);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void SetOrders_refuses_more_than_99_orders()
         {
             var orders = Enumerable.Range(0, 100).Select(i => new Order { Id = Guid.NewGuid() });
@@ -168,6 +192,14 @@ namespace VeltaTra.Tests
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void SetOrders_reports_an_unreachable_service_as_an_error()
+        {
+            var client = new QuaneFen.Clients.OrdersClient(Serilog.Core.Logger.None, new QuaneFen.Models.EvbeNorSettings { BaseUri = new Uri("http://127.0.0.1:9/"), AuthToken = "t" });
+
+            Assert.NotEmpty(client.SetOrders(new Order[0], null).Errors);
+        }
     }
 
     public class CredentialsTests
@@ -183,7 +215,7 @@ namespace VeltaTra.Tests
         }
 
         [Fact]
-        public void PosConfig_opens_credentials_with_the_plugin_key_and_gives_null_without_colon()
+        public void PosConfig_opens_credentials_with_the_plugin_key_gives_null_without_colon_and_goes_through_json()
         {
             PluginContext.ResetModule();
             var pluginConfig = new PluginConfig { Key = Key };
@@ -193,13 +225,14 @@ namespace VeltaTra.Tests
             Assert.Equal("pos-user", posConfig.Login);
             pluginConfig.Key = Key.Replace(":", "");
             Assert.Null(posConfig.Credentials);
+            Assert.Equal(5081, JsonConvert.DeserializeObject<PosConfig>(JsonConvert.SerializeObject(new PosConfig { Port = 5081 })).Port);
         }
     }
 
     public class IikoSinkTests
     {
         [Fact]
-        public void Only_error_keeps_its_level_and_exception_information_is_info_the_rest_warn()
+        public void Error_and_fatal_keep_the_error_level_and_exception_information_is_info_the_rest_warn()
         {
             var terminal = PluginHost.NewTerminal(new TerminalData());
             var sink = new IikoSink(null);
@@ -211,7 +244,7 @@ namespace VeltaTra.Tests
 
             Assert.Contains(terminal.LogLines, line => line.StartsWith("ERROR Error" + Environment.NewLine + "System.InvalidOperationException: boom"));
             Assert.Contains("INFO Information", terminal.LogLines);
-            Assert.Contains("WARN Fatal", terminal.LogLines);
+            Assert.Contains("ERROR Fatal", terminal.LogLines);
             Assert.Contains("WARN Debug", terminal.LogLines);
         }
     }

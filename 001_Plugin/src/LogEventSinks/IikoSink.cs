@@ -21,13 +21,13 @@ namespace Plugin.LogEventSinks
         {
             var message = logEvent.RenderMessage(_formatProvider);
 
-            // Only Error carries the exception through; Fatal, Warning, Debug and Verbose all fall
+            // Error and Fatal carry the exception through; Warning, Debug and Verbose all fall
             // through to Warn.
-            if (logEvent.Level == LogEventLevel.Error && logEvent.Exception != null)
+            if (logEvent.Level >= LogEventLevel.Error && logEvent.Exception != null)
             {
                 PluginContext.Log.Error(message, logEvent.Exception);    
             }
-            else if (logEvent.Level == LogEventLevel.Error)
+            else if (logEvent.Level >= LogEventLevel.Error)
             {
                 PluginContext.Log.Error(message);
             }

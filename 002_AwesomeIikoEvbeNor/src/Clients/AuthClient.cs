@@ -41,14 +41,22 @@ namespace Awesome.Iiko.EvbeNor.Clients
                     });
                 var restResponse = RestClient.Execute<ConnectResponse>(restRequest, Logger);
                 var connectResponse = restResponse.Data;
+                // Null Data, when the server is unreachable or the body can't be parsed, becomes an
+                // unsuccessful response carrying the transport error or the HTTP status.
+                if (connectResponse == null)
+                {
+                    return new ConnectResponse
+                    {
+                        Errors = new ReadOnlyCollection<string>(new List<string> { restResponse.ErrorMessage ?? restResponse.StatusCode.ToString() })
+                    };
+                }
                 // Overrides the body's success flag with the HTTP outcome.
                 connectResponse.IsSuccess = restResponse.IsSuccessful;
                 return connectResponse;
             }
             catch (Exception exception)
             {
-                // Any failure, including null Data when the body can't be parsed, becomes an
-                // unsuccessful response carrying the message.
+                // Any other failure becomes an unsuccessful response carrying the message.
                 return new ConnectResponse
                 {
                     Errors = new ReadOnlyCollection<string>(new List<string> { exception.Message })

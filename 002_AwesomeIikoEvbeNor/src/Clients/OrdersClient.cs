@@ -76,12 +76,18 @@ namespace Awesome.Iiko.EvbeNor.Clients
             {
                 // Группируем элементы пакетами по 99 штук.
                 var groupes = orders.Select((value, index) => new { index = index / 99, value }).GroupBy(x => x.index, x => x.value, (k, g) => g.ToArray());
-                // Отправляем сформированные группы заказов на сервер.
-                groupes.ToList().ForEach(group => SetOrders(group, operationService, quietSync, trackDiscrepancy));
+                // Отправляем сформированные группы заказов на сервер; неотправленный пакет пишется в журнал ошибок.
+                groupes.ToList().ForEach(group =>
+                {
+                    var response = SetOrders(group, operationService, quietSync, trackDiscrepancy);
+                    if (!response.IsSuccess)
+                    {
+                        Logger.Error("Пакет из {OrdersCount} заказов не был отправлен: {@Errors}", group.Length, response.Errors);
+                    }
+                });
             }
             catch (Exception e)
             {
-                // Errors are logged only; callers get no signal that some batches failed.
                 Logger.Error(e, "При групповой отправке заказов произошла ошибка: {ErrorMessage}", e.Message);
             }
         }
@@ -126,9 +132,12 @@ namespace Awesome.Iiko.EvbeNor.Clients
                 }, "application/json");
                 // Выполняем запрос.
                 var response = RestClient.Execute<SetOrdersResponse>(request, Logger);
-                // Data can be null when the body does not deserialize, so callers must handle a
-                // null response.
-                return response.Data;
+                // When the body does not deserialize, the transport error or the HTTP status is
+                // returned as the error.
+                return response.Data ?? new SetOrdersResponse
+                {
+                    Errors = new List<string> { response.ErrorMessage ?? response.StatusCode.ToString() }.AsReadOnly()
+                };
             }
             catch (Exception e) // При исключении
             {
@@ -233,7 +242,7 @@ namespace Awesome.Iiko.EvbeNor.Clients
                 var data = JsonConvert.DeserializeObject<JObject>(orderJson);
                 string phone = null;
                 // Если к заказу привязан гость
-                if (data["Client"] is not null && (data["Client"]["Phones"]?.Any() == true))
+                if (data["Client"] is JObject && (data["Client"]["Phones"]?.Any() == true))
                 {
                     // Ищем основной номер гостя и возвращаем его.
                     data["Client"]["Phones"].Where(i => i["IsMain"].ToObject<bool>()).ToList()

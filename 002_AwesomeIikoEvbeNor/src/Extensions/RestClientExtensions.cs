@@ -57,11 +57,24 @@ namespace Awesome.Iiko.EvbeNor.Extensions
                         .ToDictionary(item => item.Name, item => item.Value).FirstOrDefault().Value
                 };
 
+                // Content that is not JSON, such as an HTML error page, is logged as it came.
+                object content;
+                try
+                {
+                    content = JsonConvert.DeserializeObject(logResponse?.Content ?? String.Empty);
+                }
+                catch (JsonException)
+                {
+                    content = logResponse?.Content;
+                }
+
                 var logResult = new
                 {
                     StatusCode = logResponse?.StatusCode,
-                    Content = JsonConvert.DeserializeObject(logResponse?.Content ?? String.Empty),
-                    Headers = logResponse?.Headers?.ToDictionary(item => item.Name, item => item.Value),
+                    Content = content,
+                    // Headers that repeat, such as several cookies, are joined into one value.
+                    Headers = logResponse?.Headers?.GroupBy(item => item.Name)
+                        .ToDictionary(group => group.Key, group => string.Join(", ", group.Select(item => item.Value))),
                     logResponse?.ErrorMessage,
                     ResponseUri = logResponse?.ResponseUri
                 };

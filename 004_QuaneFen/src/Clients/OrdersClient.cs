@@ -117,7 +117,15 @@ namespace QuaneFen.Clients
                     .Select((value, index) => new { groupeIndex = index / 99, order = value })
                     .GroupBy(x => x.groupeIndex, x => x.order, (k, g) => g.ToArray())
                     .ToList()
-                    .ForEach(group => SetOrders(group, operationService, quietSync, trackDiscrepancy));
+                    .ForEach(group =>
+                    {
+                        // A batch that was not sent is written to the error log.
+                        var response = SetOrders(group, operationService, quietSync, trackDiscrepancy);
+                        if (!response.IsSuccess)
+                        {
+                            Logger.Error("Пакет из {OrdersCount} заказов не был отправлен: {@Errors}", group.Length, response.Errors);
+                        }
+                    });
             }
             catch (Exception e)
             {
@@ -156,11 +164,14 @@ namespace QuaneFen.Clients
                 var request = new RestRequest(ApiBulkOrdersPath, Method.Post)
                     .AddJsonBody(new { quietSync, trackDiscrepancy, orders, guests = bulkOrderGuests });
 
-                var data = RestClient.Execute<SetOrdersResponse>(request, Logger).Data;
+                var response = RestClient.Execute<SetOrdersResponse>(request, Logger);
 
-                // When the call fails, Data is null, so this method can return null instead of an
-                // error object.
-                return data;
+                // When the call fails, Data is null, and the transport error or the HTTP status is
+                // returned as the error.
+                return response.Data ?? new SetOrdersResponse
+                {
+                    Errors = new ReadOnlyCollection<string>(new List<string> { response.ErrorMessage ?? response.StatusCode.ToString() })
+                };
             }
             catch (Exception e)
             {

@@ -26,8 +26,9 @@ namespace QuaneFen.Models
                         : JsonConvert.DeserializeObject<Credentials>(
                             Cryptography.Decrypt(CredentialsString, Key.Split(':')[0], Key.Split(':')[1]));
                 }
-                catch (System.Exception)
+                catch (System.Exception e)
                 {
+                    Serilog.Log.Error(e, e.Message);
                     return null;
                 }
             }

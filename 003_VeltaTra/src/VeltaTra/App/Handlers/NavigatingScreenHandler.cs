@@ -46,14 +46,14 @@ namespace VeltaTra.App.Handlers
                         // удаление баллов, в случае если они были зарезервированы с других заказов
                         try
                         {
-                            // When a bonus payment is already present, every payment in the order
-                            // is deleted, not only the bonus one.
+                            // When a bonus payment is already present, only the bonus payments are
+                            // deleted; the cashier's other payments stay.
                             if (arg.order.Payments.Any(item => item.Type.Id == iikoCard.Id))
                             {
                                 // These changes go through PluginContext.Operations, while the new
                                 // payment below uses the operationService passed with the event.
                                 var editSession = PluginContext.Operations.CreateEditSession();
-                                arg.order.Payments.ToList().ForEach(item => editSession.DeletePaymentItem(item, arg.order));
+                                arg.order.Payments.Where(item => item.Type.Id == iikoCard.Id).ToList().ForEach(item => editSession.DeletePaymentItem(item, arg.order));
                                 PluginContext.Operations.SubmitChanges(PluginContext.Credentials, editSession);
                             }
                         }
@@ -78,11 +78,11 @@ namespace VeltaTra.App.Handlers
                         }
                         else
                         {
-                            currentSum = (decimal)pointsReserve;
+                            currentSum = pointsReserve ?? 0M;
                         }
 
-                        // When the amount is zero or negative, no payment is added and nothing is
-                        // logged.
+                        // When the amount is zero or negative (no reserve counts as zero), no payment
+                        // is added and nothing is logged.
                         if (currentSum <= 0)
                         {
                             return;
@@ -90,12 +90,12 @@ namespace VeltaTra.App.Handlers
 
                         var status = new Resto.Front.Api.Data.Payments.IikoCard51PaymentItemAdditionalData
                         {
-                            Credential = arg.order.GetCustomer().Phones.FirstOrDefault(item => item.IsMain).Value,
+                            Credential = arg.order.GetCustomer().Phones.FirstOrDefault(item => item.IsMain)?.Value,
                             SearchScope = Resto.Front.Api.Data.Payments.IikoCard51SearchScope.SearchEverywhere
                         };
 
                         // Если в заказе нет оплаты типом iikoCard
-                        if (!arg.order.Payments.Any(item => item.Type.Id == iikoCard.Id))
+                        if (!arg.order.GetCurrentVersion().Payments.Any(item => item.Type.Id == iikoCard.Id))
                         {
                             // The latest order version is taken because the payments may have just
                             // been deleted above.

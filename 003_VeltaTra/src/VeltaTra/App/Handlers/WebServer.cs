@@ -217,9 +217,8 @@ namespace VeltaTra.App.Handlers
             {
                 var orderId = args.RequestParams.GetParam("orderId", Guid.Empty);
                 var guest = args.RequestParams.GetParam("guest", string.Empty);
-                // This reads the "guest" parameter again, so the configured plugin key is used
-                // only when "guest" is absent.
-                var pluginKey = args.RequestParams.GetParam("guest", default(string)) ?? PluginContext.PluginConfig.Key;
+                // The key given with the request, else the configured plugin key.
+                var pluginKey = args.RequestParams.GetParam("key", default(string)) ?? PluginContext.PluginConfig.Key;
                 AddGuestAction.Invoke(clientSocket, orderId, guest, pluginKey);
             }
             catch (Exception e)

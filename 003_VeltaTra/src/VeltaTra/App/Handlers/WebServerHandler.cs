@@ -343,7 +343,7 @@ namespace VeltaTra.App.Handlers
                     adminCredential = PluginContext.Operations.AuthenticateByPin(pin);
                 }
 
-                var order = PluginContext.Operations.GetOrders().Single(x => x.Id == orderId);
+                var order = PluginContext.Operations.GetOrders().SingleOrDefault(x => x.Id == orderId);
 
                 if (order != null)
                 {

@@ -306,11 +306,7 @@ namespace VeltaTra.App.Handlers
             {
                 if (_webSocket.IsSecure)
                 {
-                    _webSocket.SslConfiguration.EnabledSslProtocols =
-                        SslProtocols.None
-                        | SslProtocols.Tls11
-                        | SslProtocols.Tls12
-                        | SslProtocols.Default;
+                    _webSocket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
                 }
 
                 _webSocket.SetCookie(new WebSocketSharp.Net.Cookie("token", PluginContext.EvbeNorConfig.Token));

@@ -231,7 +231,7 @@ namespace VeltaTra.App.Handlers
             PluginContext.PosConfig.IsEnabled = data.PosEnabled;
             PluginContext.PosConfig.Credentials = new QuaneFen.Models.Credentials { Login = data.PosLogin, Password = data.PosPassword };
 
-            Serilog.Log.Information("Перезапуск PosApi с новыми параметрами: {@Data}", data);
+            Serilog.Log.Information("Перезапуск PosApi с новыми параметрами: {@Data}", new { data.PosEnabled, data.PosLogin, PosPassword = "***", PosCredentials = "***", data.PosAddress, data.PosPort });
         }
 
         private void Command_BonusesSpend(Guid transactionId, Guid orderIikoId)

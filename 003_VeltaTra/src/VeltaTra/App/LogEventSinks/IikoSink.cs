@@ -20,7 +20,7 @@ namespace VeltaTra.App.LogEventSinks
             System.Diagnostics.Debug.WriteLine(message);
 #endif
 
-            if (logEvent.Level == LogEventLevel.Error)
+            if (logEvent.Level >= LogEventLevel.Error)
             {
                 if (logEvent.Exception != null)
                     PluginContext.IikoLogger.Error(message, logEvent.Exception);

@@ -57,9 +57,9 @@ namespace VeltaTra.App.Models
         public int? Port { get; set; }
 
 
-        [JsonProperty("pos_port")]
-        public string Login => Credentials.Login;
-        [JsonProperty("pos_port")]
-        public string Password => Credentials.Password;
+        [JsonIgnore]
+        public string Login => Credentials?.Login;
+        [JsonIgnore]
+        public string Password => Credentials?.Password;
     }
 }

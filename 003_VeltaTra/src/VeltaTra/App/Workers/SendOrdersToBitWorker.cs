@@ -31,8 +31,8 @@ namespace VeltaTra.App.Workers
 					{
 						var guid = Guid.Parse(item.Key);
 
-						// A non-zero status code counts as success.
-						var isSuccess = PluginContext.OrdersClient.SetOrder(item.Value.OrderJsonData).StatusCode != 0;
+						// Only a 2xx status code counts as success.
+						var isSuccess = (int)PluginContext.OrdersClient.SetOrder(item.Value.OrderJsonData).StatusCode is >= 200 and < 300;
 
 						if (isSuccess)
 						{

@@ -19,10 +19,11 @@ namespace VeltaTra.App.DependencyInjection.Controllers
         }
 
         /// <summary>
-        /// Builds a new kernel from the original module; the previous kernel is not disposed.
+        /// Builds a new kernel from the original module; the previous kernel is disposed.
         /// </summary>
         public void ResetModule()
         {
+            Kernel?.Dispose();
             Kernel = new StandardKernel(Module);
         }
 
@@ -32,6 +33,7 @@ namespace VeltaTra.App.DependencyInjection.Controllers
         /// </summary>
         public void SetModule(NinjectModule ninjectModule)
         {
+            Kernel?.Dispose();
             Kernel = new StandardKernel(ninjectModule);
         }
 
@@ -45,6 +47,7 @@ namespace VeltaTra.App.DependencyInjection.Controllers
         {
             if (disposing)
             {
+                Kernel?.Dispose();
                 Module?.Dispose();
             }
 

@@ -27,7 +27,8 @@ namespace VeltaTra.App.WebServer.OldEngine
 
 			paramDict = new Dictionary<string, string>();
 
-			// Pairs without '=' are dropped; values may themselves contain '='.
+			// Pairs without '=' are dropped; values may themselves contain '='. A repeated name
+			// keeps its last value.
 			splited[1]
 				.Split('&')
 				.Select(i => i.Split(new[] {'='}, 2))
@@ -38,7 +39,7 @@ namespace VeltaTra.App.WebServer.OldEngine
 					value = HttpUtility.UrlDecode(i[1].Replace("+", "%2B"))
 				})
 				.ToList()
-				.ForEach(i => paramDict.Add(i.key, i.value));
+				.ForEach(i => paramDict[i.key] = i.value);
 		}
 
 		public int GetParam(string key, int defaultValue)

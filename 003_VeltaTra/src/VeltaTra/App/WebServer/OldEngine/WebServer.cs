@@ -47,6 +47,7 @@ namespace VeltaTra.App.WebServer.OldEngine
             }
             catch
             {
+                serverSocket?.Close();
                 return false;
             }
 
@@ -124,9 +125,9 @@ namespace VeltaTra.App.WebServer.OldEngine
             // throw, which the per-client catch turns into closing the socket.
             string requestMethod = request.Substring(0, request.IndexOf(" "));
             int start = request.IndexOf(requestMethod) + requestMethod.Length + 1;
-            // The URL runs from after the method to the space before the last "HTTP". For "GET
-            // /a?b=1 HTTP/1.1": start = 4, length = 10 - 4 - 1 = 5, giving "/a?b=1".
-            int length = request.LastIndexOf("HTTP") - start - 1;
+            // The URL runs from after the method to the space before the first "HTTP" after it.
+            // For "GET /a?b=1 HTTP/1.1": start = 4, length = 10 - 4 = 6, giving "/a?b=1".
+            int length = request.IndexOf(" HTTP", start) - start;
 
             string url = request.Substring(start, length);
             Log.Information(requestMethod + " " + url);
@@ -170,7 +171,8 @@ namespace VeltaTra.App.WebServer.OldEngine
         }
         /// <summary>
         /// Every response closes the connection after sending, so each socket serves exactly one
-        /// request. Send errors are swallowed because the client may already have disconnected.
+        /// request. Send errors are swallowed because the client may already have disconnected;
+        /// the socket is closed either way.
         /// </summary>
         public void SendResponse(Socket clientSocket, byte[] bContent, string responseCode, string contentType = "application/json; charset=utf-8")
         {
@@ -188,7 +190,10 @@ namespace VeltaTra.App.WebServer.OldEngine
                 clientSocket.Send(bContent);
                 clientSocket.Close();
             }
-            catch { }
+            catch
+            {
+                clientSocket.Close();
+            }
         }
     }
 }
