@@ -1,4 +1,7 @@
+using System;
 using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.Win32;
 using Xunit;
 
 namespace VeltaTra.Tests
@@ -25,6 +28,24 @@ namespace VeltaTra.Tests
             Assert.Single(host.Loyalty.Disconnects);
             Assert.False(PluginHost.WebServerAnswers());
             Assert.Equal("INFO Plugin stopped.", host.Terminal.LogLines.Last());
+        }
+
+        [Fact]
+        public void Load_finishes_while_the_loyalty_service_is_unreachable()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\IikoPluginUpdater"))
+            {
+                key.SetValue("server", $"http://127.0.0.1:{PluginHost.FreePort()}/");
+                key.SetValue("token", PluginHost.Token);
+            }
+            var terminal = PluginHost.NewTerminal(global::Terminal.Program.LoadData("terminal.json"));
+            PluginContext.ResetModule();
+
+            var load = Task.Run(() => new global::Plugin.EntryPoint());
+
+            Assert.True(load.Wait(TimeSpan.FromSeconds(30)));
+            load.Result.Dispose();
+            Assert.Equal("INFO Plugin stopped.", terminal.LogLines.Last());
         }
     }
 }

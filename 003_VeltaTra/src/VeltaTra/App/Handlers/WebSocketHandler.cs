@@ -251,8 +251,16 @@ namespace VeltaTra.App.Handlers
 
             if (e.Code == 1006)
             {
-                Thread.Sleep(TimeSpan.FromSeconds(10));
-                Connect();
+                // The reconnect waits on a pool thread, so a failed connect does not hold up its
+                // caller, such as the plugin's load; a handler disposed meanwhile stays closed.
+                ThreadPool.QueueUserWorkItem(state =>
+                {
+                    Thread.Sleep(TimeSpan.FromSeconds(10));
+                    if (_webSocket != null)
+                    {
+                        Connect();
+                    }
+                });
             }
         }
 
@@ -496,6 +504,7 @@ namespace VeltaTra.App.Handlers
             if (disposing)
             {
                 ((IDisposable)_webSocket)?.Dispose();
+                _webSocket = null;
             }
         }
 
